@@ -1,0 +1,7 @@
+/// <summary>
+/// Grass is zero and is therefore the default foliage of an unset field.
+/// </summary>
+public enum FoliageType {
+    Grass,
+    Flower
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Count stays last and equals the number of real nut types, four here.
+/// </summary>
+public enum NutType {
+    Acorn,
+    Coconut,
+    Walnut,
+    Pistachio,
+    Count
+};

@@ -1,0 +1,7 @@
+/// <summary>
+/// Falling is zero, so a new powerup state starts as Falling.
+/// </summary>
+public enum PowerupState {
+    Falling,
+    Activated
+}
