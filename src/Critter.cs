@@ -261,7 +261,7 @@ public class Critter : MonoBehaviour {
         if (deathParticles != null) {
             // On mobile with Minimal render quality the particles are skipped; on every other
             // platform they always play.
-            if (!Platform.IsMobilePlatform () || _settings.RenderQuality != RenderQuality.Minimal) {
+            if (!Platform.IsMobilePlatform () || _settings.RenderQuality != QualityLevel.Low) {
                 if (set_position) {
                     // For some critters, we set their position manually, so we don't need to again
                     deathParticles.transform.position = origin;

@@ -462,7 +462,7 @@ public class Critters : MonoBehaviour
   //========================================================================
   void FixedUpdate()
   {
-    if (_world == null || _world.State != WorldState.Active || _world.type == WorldType.Tutorial)
+    if (_world == null || _world.State != WorldState.Playing || _world.type == WorldType.Tutorial)
       return;
 
     if (_world.TimeStopped)

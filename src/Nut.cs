@@ -106,7 +106,7 @@ public class Nut : MonoBehaviour
 
   private void FixedUpdate()
   {
-    if (_world == null || _world.State != WorldState.Running) return;
+    if (_world == null || _world.State != WorldState.Playing) return;
     if (_state == NutState.Dynamic)
     {
       if (_spawn < _world.Number)
@@ -205,7 +205,7 @@ public class Nut : MonoBehaviour
       // Only ground bounces count toward the limit; the bounce sound is skipped on the final
       // bounce, which plays the end clip instead.
       _bounces++;
-      if (_settings.Sound != SoundSetting.Off && bounceClip != null && _bounces < _maxBounces)
+      if (_settings.Sound != SoundLevel.None && bounceClip != null && _bounces < _maxBounces)
       {
         _source.PlayOneShot(bounceClip, 0.85f);
       }
@@ -232,7 +232,7 @@ public class Nut : MonoBehaviour
         nutParticles.transform.up = Vector3.up;
       }
 
-      if (_settings.Sound != SoundSetting.Off && endClip != null)
+      if (_settings.Sound != SoundLevel.None && endClip != null)
       {
         _source.PlayOneShot(endClip, 0.85f);
       }

@@ -104,7 +104,7 @@ public class Obstacle : MonoBehaviour
 
   private void Update()
   {
-    if (_world == null || _world.State != WorldState.Running)
+    if (_world == null || _world.State != WorldState.Playing)
     {
       return;
     }
@@ -132,7 +132,7 @@ public class Obstacle : MonoBehaviour
           // With Thorns, an obstacle that has an explosion size bursts once when its exit begins.
           if (explosionSize > 0 && _world.HasUpgrade(UpgradeType.Thorns))
           {
-            if (_settings.Sound != SoundSetting.Off)
+            if (_settings.Sound != SoundLevel.None)
             {
               _source.PlayOneShot(explosionClip, 0.5f);
             }

@@ -111,7 +111,7 @@ public class Powerup : MonoBehaviour
       _renderer.enabled = false;
 
       // The effect is skipped only on mobile with minimal render quality.
-      if (!Platform.IsMobilePlatform() || _settings.RenderQuality != RenderSetting.Minimal)
+      if (!Platform.IsMobilePlatform() || _settings.RenderQuality != QualityLevel.Low)
       {
         activated.Play();
       }
@@ -126,7 +126,7 @@ public class Powerup : MonoBehaviour
 
   private void Update()
   {
-    if (_world == null || _world.State != WorldState.Running)
+    if (_world == null || _world.State != WorldState.Playing)
     {
       return;
     }

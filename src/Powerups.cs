@@ -195,7 +195,7 @@ public class Powerups : MonoBehaviour
 
   private void FixedUpdate()
   {
-    if (_world == null || _world.State != WorldState.Normal || _world.type == WorldType.Tutorial)
+    if (_world == null || _world.State != WorldState.Playing || _world.type == WorldType.Tutorial)
     {
       return;
     }

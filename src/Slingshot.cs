@@ -300,7 +300,7 @@ public class Slingshot : MonoBehaviour
 
   private void Update()
   {
-    if (_world == null || _world.State != WorldState.Normal || _world.type == WorldType.Menu)
+    if (_world == null || _world.State != WorldState.Playing || _world.type == WorldType.Menu)
     {
       return;
     }

@@ -28,7 +28,7 @@ public class Tutorial : MonoBehaviour {
     // Private stuff:
 
     private TutorialState _state = TutorialState.Slingshot;
-    private ArrowType _arrow = ArrowType.None;
+    private ArrowType _arrow = ArrowType.Hidden;
     private float _lastSpeed = 0f;
 
     private Critters _critters = null!;
@@ -81,7 +81,7 @@ public class Tutorial : MonoBehaviour {
             skipNo.SelectAndClear();
         }
         _world.gameUI.DisableButtons(true);
-        _world.Pause(WorldState.Paused);
+        _world.Pause(WorldState.Paused, false);
     }
     /// <summary>
     /// Leaves the world paused as ButtonSkip set it and shows the mode buttons instead of resuming.
@@ -96,7 +96,7 @@ public class Tutorial : MonoBehaviour {
         skipButton.SetActive(false);
         skipFrame.SetActive(false);
 
-        _world.slingshot.SetEnabled(false);
+        _world.slingshot.SetEnabled(false, false);
 
         if (Platform.HasGamepadInput) {
             playButton.SelectAndClear();
@@ -160,7 +160,7 @@ public class Tutorial : MonoBehaviour {
     }
     public void HitPowerup() {
         if (_state == TutorialState.Powerup) {
-            _world.slingshot.SetEnabled(true);
+            _world.slingshot.SetEnabled(true, false);
             _world.gameUI.ToggleShopComponents(true);
             SetState(TutorialState.Coin);
             
@@ -210,7 +210,7 @@ public class Tutorial : MonoBehaviour {
         if (!_hitPistachio) return;
         
         if (_state == TutorialState.Pistachio) {
-            _world.slingshot.SetEnabled(true);
+            _world.slingshot.SetEnabled(true, false);
             SetState(TutorialState.Powerup);
 
             Vector3 power_up_position = Vector3.zero;
@@ -253,7 +253,7 @@ public class Tutorial : MonoBehaviour {
         // state change.
         if (_fired <= 0 && _firedAcorn) {
             if (_state == TutorialState.Acorn) {
-                _world.slingshot.SetEnabled(true);
+                _world.slingshot.SetEnabled(true, false);
                 SetState(TutorialState.Coconut);
             } else if (_state == TutorialState.Pistachio) {
                 _hitPistachio = true;
@@ -263,7 +263,7 @@ public class Tutorial : MonoBehaviour {
 
     public void PowerupExpiring(PowerupType type) {
         if (_state == TutorialState.Powerup) {
-            if (type == PowerupType.CoffeeCup) { // Coffee cup
+            if (type == PowerupType.Life) { // Coffee cup
                 ShowHint();
 
                 Vector3 power_up_position = Vector3.zero;
@@ -288,21 +288,21 @@ public class Tutorial : MonoBehaviour {
     public void ObstacleExpiring() {
         if (_state == TutorialState.Coconut) {
             if (_critter != null) {
-                _critter.Kill(Vector3.zero, 0, false, false);
+                _critter.Kill(Vector3.zero, 0, false, false, false);
                 _critter = null;
                 _target = null;
             }
 
-            _world.slingshot.SetEnabled(true);
+            _world.slingshot.SetEnabled(true, false);
             SetState(TutorialState.Walnut);
         } else if (_state == TutorialState.Walnut) {
             if (_critter != null) {
-                _critter.Kill(Vector3.zero, 0, false, false);
+                _critter.Kill(Vector3.zero, 0, false, false, false);
                 _critter = null;
                 _target = null;
             }
 
-            _world.slingshot.SetEnabled(true);
+            _world.slingshot.SetEnabled(true, false);
             // The walnut stage raised the top of the launch speed range by one, and this takes
             // that bonus back off.
             _world.slingshot.velocityRange.y--; // Retract the wind-up bonus of walnuts
@@ -313,7 +313,7 @@ public class Tutorial : MonoBehaviour {
 
     public NutType NutFired(Nut nut, Vector3 position, float velocity) {
         if (_state == TutorialState.Acorn) {
-            _world.slingshot.SetEnabled(false);
+            _world.slingshot.SetEnabled(false, false);
 
             _firedAcorn = true;
             // Marking the hint as shown stops the FixedUpdate countdown from overwriting the text
@@ -324,7 +324,7 @@ public class Tutorial : MonoBehaviour {
             // Pistachio, and every other path falls through to Acorn.
             return NutType.Walnut;
         } else if (_state == TutorialState.Coconut) {
-            _world.slingshot.SetEnabled(false);
+            _world.slingshot.SetEnabled(false, false);
 
             _hasHint = true;
 
@@ -341,7 +341,7 @@ public class Tutorial : MonoBehaviour {
 
             return NutType.Pistachio;
         } else if (_state == TutorialState.Walnut) {
-            _world.slingshot.SetEnabled(false);
+            _world.slingshot.SetEnabled(false, false);
 
             _hasHint = true;
 
@@ -354,7 +354,7 @@ public class Tutorial : MonoBehaviour {
 
             SetArrow(ArrowType.Bound, spawn);
         } else if (_state == TutorialState.Pistachio) {
-            _world.slingshot.SetEnabled(false);
+            _world.slingshot.SetEnabled(false, false);
 
             _hasHint = true;
 
@@ -432,7 +432,7 @@ public class Tutorial : MonoBehaviour {
     private void SetArrow(ArrowType type, Vector3 position) {
         _arrow = type;
 
-        if (_arrow == ArrowType.None) {
+        if (_arrow == ArrowType.Hidden) {
             arrow.gameObject.SetActive(false);
         } else {
             arrow.gameObject.SetActive(true);
@@ -440,7 +440,7 @@ public class Tutorial : MonoBehaviour {
             arrow.transform.rotation = Quaternion.identity;
         }
         
-        // With ArrowType.None the mesh stays unchanged, since the object is just hidden.
+        // With ArrowType.Hidden the mesh stays unchanged, since the object is just hidden.
         if (_arrow == ArrowType.Static) {
             arrow.sharedMesh = arrowStatic;
         } else if (_arrow == ArrowType.Bound) {
@@ -451,7 +451,7 @@ public class Tutorial : MonoBehaviour {
     private void FixedUpdate() {
         // Nothing runs while paused or in the menus, so the skip dialog also freezes the hint
         // countdown.
-        if (_world.State != WorldState.Game) return;
+        if (_world.State != WorldState.Playing) return;
 
         if (!_hasHint) {
             if (_hintTime > 0) {
@@ -470,7 +470,7 @@ public class Tutorial : MonoBehaviour {
 
                         buttons.SetActive(true);
                         skipButton.SetActive(false);
-                        _world.slingshot.SetEnabled(false);
+                        _world.slingshot.SetEnabled(false, false);
 
                         if (Platform.HasGamepadInput) {
                             playButton.SelectAndClear();

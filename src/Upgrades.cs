@@ -145,7 +145,7 @@ public class Upgrades {
             }
         }
 
-        if (type == ShopType.Scavenger) {
+        if (type == ShopType.Starter) {
             for (var i = 0; i < _shopPrices.Length; i++) {
                 _shopPrices[i].coins = 0;
                 _shopPrices[i].lifes = 0;
@@ -195,7 +195,7 @@ public class Upgrades {
             Upgrade upgrade = _world.upgrades[upgradeIndex];
 
             // In scavenger mode they are "adventures" so can duplicate
-            if (type == ShopType.Scavenger) {
+            if (type == ShopType.Starter) {
                 // Scavenger rerolls until it finds a unique upgrade. If the pool holds no unique
                 // entries, this loop never ends.
                 while (!upgrade.unique) {

@@ -8,28 +8,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
 
-public enum WorldType {
-	Main,
-	Menu,
-	Tutorial
-}
-
-public enum WorldState {
-	Playing,
-	Paused,
-	Modal,		// Steam community overlay is open
-	Upgrade,
-	Shop,
-	Over
-}
-
-public enum PurchaseResult {
-	Unknown,
-	Success,
-	Coins,
-	Lives
-}
-
 public class World : MonoBehaviour {
 	[Header("Components")]
 	public Backdrop backdrop;
@@ -208,7 +186,7 @@ public class World : MonoBehaviour {
 
 		if (price.coins > 0) {
 			if (price.coins > _money) {
-				if (_settings.Sound != SoundType.Mute)
+				if (_settings.Sound != SoundLevel.None)
 					_source.PlayOneShot(declineSound, 0.5f);
 				return PurchaseResult.Coins;
 			}
@@ -219,7 +197,7 @@ public class World : MonoBehaviour {
 			// Using >= means a life purchase can never take the last life. With 3 lives, a price
 			// of 3 is declined and a price of 2 leaves 1.
 			if (price.lifes >= _lives) {
-				if (_settings.Sound != SoundType.Mute)
+				if (_settings.Sound != SoundLevel.None)
 					_source.PlayOneShot(declineSound, 0.5f);
 				return PurchaseResult.Lives;
 			}
@@ -274,7 +252,7 @@ public class World : MonoBehaviour {
 		if (update_shop_lives)
 			gameUI.shop.SetLives(_lives, true);
 
-		if (_settings.Sound != SoundType.Mute)
+		if (_settings.Sound != SoundLevel.None)
 			_source.PlayOneShot(upgradeSound[Random.Range(0, upgradeSound.Length)], 0.5f);
 
 		return PurchaseResult.Success;
@@ -285,7 +263,7 @@ public class World : MonoBehaviour {
 			return false;
 		// A reroll costing 0 is always allowed, and nothing is deducted for it.
 		if (_shopReroll > _money) {
-			if (_settings.Sound != SoundType.Mute)
+			if (_settings.Sound != SoundLevel.None)
 				_source.PlayOneShot(declineSound, 0.5f);
 			return false;
 		}
@@ -388,7 +366,7 @@ public class World : MonoBehaviour {
 			else
 				SteamManager.SetStatusInGame(_theme.name, _mode.label);
 
-			if (_settings.Sound != SoundType.Mute)
+			if (_settings.Sound != SoundLevel.None)
 				_source.PlayOneShot(startSound, 0.5f);
 
 			if (_mode.enableMoney) {
@@ -505,7 +483,7 @@ public class World : MonoBehaviour {
 		if (!_mode.enableMoney && type != WorldType.Tutorial)
 			return;
 
-		if (_settings.Sound != SoundType.Mute)
+		if (_settings.Sound != SoundLevel.None)
 			_source.PlayOneShot(moneySound, volume);
 
 		_money += money;
@@ -516,7 +494,7 @@ public class World : MonoBehaviour {
 		if (type == WorldType.Menu)
 			return;
 
-		if (_settings.Sound != SoundType.Mute) {
+		if (_settings.Sound != SoundLevel.None) {
 			if (change < 0)
 				// Decrease
 				_source.PlayOneShot(lifeSounds[0], 0.5f);
@@ -571,7 +549,7 @@ public class World : MonoBehaviour {
 			HighScore score = new HighScore(account.Name, _score);
 			int position = _stats.AddGame(_mode.name, score, _nuts, _hits, _bounces, (int)_time);
 
-			Platform.ReportGame(_nuts, _parachuters, _theme.type != ThemeType.Sunny, score, _mode.leaderboardNames[(int)account.Type], _settings.ShareScores);
+			Platform.ReportGame(_nuts, _parachuters, _theme.type != ThemeType.Park, score, _mode.leaderboardNames[(int)account.Type], _settings.ShareScores);
 
 			if (_settings.ShareScores && account.Authenticated) {
 				Coroutine route = StartCoroutine(Scoreboard.PostScore(gameUI.overScoreUI, _mode.name, account.ID, score));
@@ -606,7 +584,7 @@ public class World : MonoBehaviour {
 	}
 
 	public int KillAll(float volume) {
-		if (_settings.Sound != SoundType.Mute)
+		if (_settings.Sound != SoundLevel.None)
 			_source.PlayOneShot(killSound, volume);
 
 		if (_upgrades.HasUpgrade(UpgradeType.BallCap))
@@ -617,7 +595,7 @@ public class World : MonoBehaviour {
 
 	public void StopTime(int seconds, float volume, bool pills) {
 		// The sound plays only when no stop is already running.
-		if (_timeStopTimeout <= 0 && _settings.Sound != SoundType.Mute)
+		if (_timeStopTimeout <= 0 && _settings.Sound != SoundLevel.None)
 			_source.PlayOneShot(timeStopSound, volume);
 
 		// Stacked stops add to both the remaining time and the divisor, and the clock shows
@@ -642,7 +620,7 @@ public class World : MonoBehaviour {
 		// plays at a time, and the others are stopped and cleared.
 		if (type == WorldType.Tutorial)
 			enabled = false;
-		if (enabled && Platform.IsMobilePlatform() && _settings.RenderQuality == QualityType.Low)
+		if (enabled && Platform.IsMobilePlatform() && _settings.RenderQuality == QualityLevel.Low)
 			enabled = false;
 
 		if (!enabled || _theme.weather == ThemeWeatherType.None) {
@@ -743,7 +721,7 @@ public class World : MonoBehaviour {
 
 		bool active = _theme.bloom;
 
-		if (Platform.IsMobilePlatform() && _settings.RenderQuality == QualityType.Low)
+		if (Platform.IsMobilePlatform() && _settings.RenderQuality == QualityLevel.Low)
 			active = false;
 
 		_bloom.active = active;
@@ -775,7 +753,7 @@ public class World : MonoBehaviour {
 			gameUI.Configure(this);
 		}
 
-		if (type == WorldType.Main) {
+		if (type == WorldType.Regular) {
 			if (Platform.HasGamepadInput && _stats.IsBeginner())
 				slingshot.ShowPrompt(true);
 		}
@@ -786,7 +764,7 @@ public class World : MonoBehaviour {
 
 		_pulseUI = true;
 		// UI pulses are turned off on low-quality mobile, except in the tutorial.
-		if (Platform.IsMobilePlatform() && _settings.RenderQuality == QualityType.Low && type != WorldType.Tutorial)
+		if (Platform.IsMobilePlatform() && _settings.RenderQuality == QualityLevel.Low && type != WorldType.Tutorial)
 			_pulseUI = false;
 
 		// Reset runs last, after every component has been configured for the current theme.
@@ -803,7 +781,7 @@ public class World : MonoBehaviour {
 			HandleBackPause();
 
 		// Menu and tutorial worlds never run the clock, talisman, time stop or shop timer.
-		if (_state == WorldState.Over || type != WorldType.Main)
+		if (_state == WorldState.Over || type != WorldType.Regular)
 			return;
 
 		if (_state == WorldState.Playing) {
