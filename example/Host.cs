@@ -22,6 +22,7 @@ public class Host
     UnityEngine.Random.InitState(seed);
     Scenes.Register();
     Scenes.Start(scene, mode);
+    Engine.Frame();
   }
 
   public World World => UnityEngine.Object.FindObjectOfType<World>();
@@ -82,7 +83,11 @@ public class Host
         Engine.Frame();
         break;
       case "back": Action(world.OnBackAction); break;
-      case "submit": Action(world.OnSubmitAction); break;
+      case "submit":
+        // The UI input module submits the selected button after the World's own handler has run.
+        Action(world.OnSubmitAction);
+        UiModule(new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+        break;
       case "pageleft": Action(world.OnPageLeftAction); break;
       case "pageright": Action(world.OnPageRightAction); break;
       case "secondary": Action(world.OnMenuSecondary); break;
@@ -92,7 +97,7 @@ public class Host
       case "navigate":
         Vector2 direction = new Vector2(Number(words, 1), Number(words, 2));
         world.OnNavigateAction(new InputAction.CallbackContext(InputActionPhase.Performed, direction));
-        Engine.Frame();
+        UiModule(new AxisEventData(EventSystem.current) { moveVector = direction, moveDir = Direction(direction) }, ExecuteEvents.moveHandler);
         break;
       case "screen":
         output = Screen();
@@ -153,6 +158,21 @@ public class Host
   {
     handler(new InputAction.CallbackContext(InputActionPhase.Performed, null));
     Engine.Frame();
+  }
+
+  static void UiModule<T>(BaseEventData data, ExecuteEvents.EventFunction<T> handler) where T : IEventSystemHandler
+  {
+    GameObject selected = EventSystem.current == null ? null : EventSystem.current.currentSelectedGameObject;
+    if (selected != null && selected.activeInHierarchy)
+      ExecuteEvents.Execute(selected, data, handler);
+    Engine.Frame();
+  }
+
+  static MoveDirection Direction(Vector2 v)
+  {
+    if (Mathf.Abs(v.x) > Mathf.Abs(v.y))
+      return v.x > 0 ? MoveDirection.Right : MoveDirection.Left;
+    return v.y > 0 ? MoveDirection.Up : v.y < 0 ? MoveDirection.Down : MoveDirection.None;
   }
 
   static float Seconds(string[] words, int index)

@@ -1,0 +1,6 @@
+// The int value indexes GameMode.leaderboardNames.
+public enum AccountType
+{
+  Local,
+  Steam
+}

@@ -1,0 +1,14 @@
+//------------------------------------------------------------------------------------------------------------------
+public enum AchievementType
+{
+  Robust,
+  Timelord,
+  ChickenSandwich,
+  Sluggish,
+  BigBoom,
+  HotPotato,
+  Overkill,
+  Grand,
+  Tourist,
+  Paratrooper
+}
