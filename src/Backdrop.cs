@@ -108,7 +108,7 @@ public class Backdrop : MonoBehaviour
         trees.Add(Matrix4x4.TRS(new Vector3(x, HillHeight(layer, x), z - 0.1f), Quaternion.identity, Vector3.one * scale));
       }
       _trees[layer] = trees.ToArray();
-      _treeMeshes[layer] = _theme.treeMeshes.Length > 0 ? _theme.treeMeshes[Random.Range(0, _theme.treeMeshes.Length)] : null;
+      _treeMeshes[layer] = _theme.treeMeshes[Random.Range(0, _theme.treeMeshes.Length)];
     }
 
     GenerateClutter();
@@ -167,7 +167,7 @@ public class Backdrop : MonoBehaviour
       _params.matProps = _hillProperties[layer];
       Graphics.RenderMeshInstanced(_params, hillMesh, 0, _hills[layer]);
       _params.matProps = _treeProperties[layer];
-      if (_trees[layer].Length > 0 && _treeMeshes[layer] != null)
+      if (_trees[layer].Length > 0)
         Graphics.RenderMeshInstanced(_params, _treeMeshes[layer], 0, _trees[layer]);
     }
 
