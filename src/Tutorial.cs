@@ -294,6 +294,7 @@ public class Tutorial : MonoBehaviour {
             }
 
             _world.slingshot.SetEnabled(true, false);
+            _world.slingshot.velocityRange.y++; // Wind-up bonus of walnuts
             SetState(TutorialState.Walnut);
         } else if (_state == TutorialState.Walnut) {
             if (_critter != null) {
