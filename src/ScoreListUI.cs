@@ -15,6 +15,7 @@ public class ScoreListUI : MonoBehaviour, IScoreboardHandler
   private bool _answered;
   private string _mode;
   private int _page;
+  private int _playerPage;
   private int _count;
 
   //========================================================================
@@ -64,6 +65,7 @@ public class ScoreListUI : MonoBehaviour, IScoreboardHandler
   {
     Answer();
     _mode = mode;
+    _playerPage = page;
     Show(GlobalScorePosition.Initial, scores, page);
   }
 
@@ -78,7 +80,7 @@ public class ScoreListUI : MonoBehaviour, IScoreboardHandler
   public void ScoreboardLoadSuccess(HighScore[] scores, int page)
   {
     Answer();
-    Show(page == 0 ? GlobalScorePosition.Home : GlobalScorePosition.Explicit, scores, page);
+    Show(page == 0 ? GlobalScorePosition.Home : (page == _playerPage ? GlobalScorePosition.Initial : GlobalScorePosition.Explicit), scores, page);
   }
 
   //========================================================================
