@@ -48,7 +48,7 @@ public class SteamManager : MonoBehaviour
   //========================================================================
   public static void SetActionSet(ActionSetType set)
   {
-    if (!SteamClient.Running)
+    if (!SteamClient.Running || set == _actionSet)
       return;
 
     _actionSet = set;
