@@ -268,15 +268,14 @@ public class GameUI : MonoBehaviour, IAchievementHandler
   //========================================================================
   public void OnNavigateAction(Vector2 direction)
   {
-    if (_world.type == WorldType.Tutorial)
-    {
-      _world.tutorial.Navigate();
-      return;
-    }
-
     // Moves go through the selected button, this only makes sure one is selected
     GameObject selected = EventSystem.current.currentSelectedGameObject;
-    if (selected == null || !selected.activeInHierarchy)
+    if (selected != null && selected.activeInHierarchy)
+      return;
+
+    if (_world.type == WorldType.Tutorial)
+      _world.tutorial.Navigate();
+    else
       SelectFirst(true);
   }
 
