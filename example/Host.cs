@@ -111,7 +111,11 @@ public class Host
           SteamClient.Release(words[2]);
         }
         else
+        {
           SteamClient.Running = SteamClient.ControllerConnected = words.Length > 1 && words[1] == "on";
+          // As if Steam had run since the screen opened: the action set the screen asks for
+          SteamManager.SetActionSet(world.type != WorldType.Menu && world.State == WorldState.Playing ? ActionSetType.InGame : ActionSetType.MainMenu);
+        }
         Engine.Frame();
         break;
       case "overlay":
@@ -120,6 +124,7 @@ public class Host
         break;
       case "disconnect":
         Gamepad.Disconnect();
+        SteamClient.ControllerConnected = false;
         Engine.Frame();
         break;
       default:
