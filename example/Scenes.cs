@@ -193,8 +193,8 @@ public static class Scenes
   }
 
   //========================================================================
-  // At x = -8 the slingshot fires (v, v) from 1.25 up, v = 4 + 4/s drawn: 0.5 s lands near x = 0, 1 s near 5.5, from 1.4 s
-  // on (v capped at 9.5) near the far edge at 12.
+  // At x = -8 the slingshot fires (v, v) from 1.25 up, v = 4 + 4/s drawn: 0.5 s lands near x = 0, 1 s near 5.5,
+  // from 1.25 s on (v capped at 9) near x = 9.5.
   static Slingshot BuildSlingshot(Obstacles obstacles)
   {
     GameObject go = new GameObject("Slingshot");
