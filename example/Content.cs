@@ -63,7 +63,7 @@ public static class Content
         treeProbability = 0.5f, treeGap = 1, treeBlend = 0.5f,
         grassCount = 90, grassScale = new Vector2(0.4f, 1f), grassClusterSize = new Vector2Int(3, 12),
         grassClusterRadius = new Vector2Int(0, 2), grassClusterStretch = new Vector2(0.8f, 1.4f),
-        flowerCount = 15, flowerScale = new Vector2(0.5f, 0.8f), flowerClusterSize = new Vector2Int(2, 4),
+        flowerCount = 15, flowerScale = new Vector2(0.5f, 0.8f), flowerClusterSize = new Vector2Int(1, 3),
         flowerClusterRadius = new Vector2(0.15f, 0.15f), flowerClusterStretch = new Vector2(1, 1),
         clutterMax = 4, clutterBase = 0.1f, clutterIncrement = 0.05f, clutterGap = 2,
         clutterMeshes = new[]

@@ -185,10 +185,10 @@ public static class Scenes
     grass.materialNormal = Content.NewMaterial();
     grass.materialLow = Content.NewMaterial();
     grass.mesh = Content.NewMeshes(3);
-    grass.qualityScale = new[] { 0.25f, 0.6f, 1f };
-    grass.qualityScaleMobile = new[] { 0f, 0.4f, 0.75f };
-    grass.clusterSizeScale = new[] { 0.5f, 0.75f, 1f };
-    grass.clusterRadiusScale = new[] { 0.5f, 0.75f, 1f };
+    grass.qualityScale = new[] { 0f, 0.5f, 1f };
+    grass.qualityScaleMobile = new[] { 0f, 0.5f, 0.75f };
+    grass.clusterSizeScale = new[] { 0.2f, 0.4f, 0.6f };
+    grass.clusterRadiusScale = new[] { 0.1f, 0.5f, 0.75f };
     return grass;
   }
 

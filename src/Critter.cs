@@ -434,8 +434,8 @@ public class Critter : MonoBehaviour {
 
         float position = _position.x;
         // Knockback takes over from walking and pushes the critter backward, dropping by
-        // knockbackDecay per second until it goes below zero.
-        if (_bounceSpeed >= 0f) {
+        // knockbackDecay per second until it reaches zero.
+        if (_bounceSpeed > 0f) {
             position -= _bounceSpeed * Time.deltaTime;
             _bounceSpeed -= _world.obstacles.knockbackDecay * Time.deltaTime;
         } else {

@@ -83,8 +83,8 @@ public class Grass : MonoBehaviour
     Vector3 position = transform.position;
     Vector3 scale = Vector3.one;
     
-    // i advances only inside the cluster loop, so clusters that round down to size 0 just pick a
-    // new position until _foliageCount instances are filled.
+    // i advances only inside the cluster loop, so every cluster keeps at least one instance and the
+    // loop ends once _foliageCount instances are filled.
     for (int i = 0; i < _foliageCount; )
     {
       position.x = Random.Range(-width, width);
@@ -110,7 +110,7 @@ public class Grass : MonoBehaviour
       }
 
       //based on grass quality settings
-      cluster_size = (int)(cluster_size * clusterSizeScale[(int)level]); //[0] 0.2f, [1] 0.4f, [2] 0.6f
+      cluster_size = Mathf.Max(1, (int)(cluster_size * clusterSizeScale[(int)level])); //[0] 0.2f, [1] 0.4f, [2] 0.6f
       cluster_radius *= clusterRadiusScale[(int)level]; //[0] 0.1f, [1] 0.5f, [2] 0.75f
 
       //scaling the height of the grass based on type

@@ -25,8 +25,10 @@ public class Music : MonoBehaviour
   {
     if (stop || !_settings.SoundMusic)
     {
-      // Saving the time before Stop lets the next Configure(false) resume from here.
-      _start = sources[_current].time;
+      // Saving the time before Stop lets the next Configure(false) resume from here; a stopped
+      // source has nothing to save.
+      if (_active)
+        _start = sources[_current].time;
 
       _active = false;
       sources[_current].Stop();

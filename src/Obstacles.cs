@@ -118,8 +118,7 @@ public class Obstacles : MonoBehaviour
 
     for (int i = 1; i < sandwichWidth; i++)
     {
-      // The check is index - i > 0, so cell 0 is never counted as a left neighbour.
-      if (index - i > 0)
+      if (index - i >= 0)
       {
         left |= _sandwich[index - i] > 0;
       }
@@ -172,8 +171,8 @@ public class Obstacles : MonoBehaviour
       }
     }
  
-    // The first free slot becomes the layer; if all 64 are taken it falls back to 0 and replaces
-    // whatever occupies that slot.
+    // The first free slot becomes the layer; if all 64 are taken it falls back to 0 and releases
+    // whatever occupies that slot first.
     int layer = 0;
     for (int i = 0; i < _obstacles.Length; i++)
     {
@@ -183,6 +182,8 @@ public class Obstacles : MonoBehaviour
         break;
       }
     }
+    if (_obstacles[layer].obstacle != null)
+      ReleaseObstacle(layer);
 
     Obstacle obstacle = _pools[ctype].Get();
     obstacle.Reset(x, definitions[ctype].depth, definitions[ctype].duration, layer);

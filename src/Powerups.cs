@@ -206,7 +206,8 @@ public class Powerups : MonoBehaviour
     }
 
     TrySpawnPowerup();
-    if (_mode.enableMoney)
+    // The powerup may have taken the last slot.
+    if (_mode.enableMoney && _numActive < poolSize)
     {
       TrySpawnGold();
     }

@@ -122,7 +122,8 @@ public class Upgrades {
                         _shopPrices[i].coins = 0;
                         _shopPrices[i].lifes = shopUpgrade.price.lifes;
                     }
-                } else if (upgrade.type == UpgradeType.CreditCard) {
+                } else if (upgrade.type == UpgradeType.CreditCard && shopUpgrade.price.allowCoin
+                           && !(shopUpgrade.price.allowLife && _hasUpgrade[16] > 0)) {
                     // 80% of the base price, truncated; for example, 25 coins becomes 20.
                     _shopPrices[i].coins = (int)(shopUpgrade.price.coins * 0.8f);
                 }
@@ -196,9 +197,11 @@ public class Upgrades {
 
             // In scavenger mode they are "adventures" so can duplicate
             if (type == ShopType.Starter) {
-                // Scavenger rerolls until it finds a unique upgrade. If the pool holds no unique
-                // entries, this loop never ends.
-                while (!upgrade.unique) {
+                // Scavenger rerolls until it finds a unique upgrade, where the pool still holds one.
+                bool anyUnique = false;
+                for (int k = 0; k < max; k++)
+                    anyUnique |= _world.upgrades[_generateUpgrades[rarity, k]].unique;
+                while (anyUnique && !upgrade.unique) {
                     j = UnityEngine.Random.Range(0, max);
                     upgradeIndex = _generateUpgrades[rarity, j];
                     upgrade = _world.upgrades[upgradeIndex];

@@ -82,7 +82,7 @@ public class GameTests
   [Fact]
   public void CoconutLeavesAPuddleThatSlowsWalnutAWallThatStopsPistachioExplodes()
   {
-    Host host = Play.Start("Game", GameModeType.Endless, 5);
+    Host host = Play.Start("Game", GameModeType.Endless, 3);
     World world = host.World;
     Obstacle puddle = Shoot(host, NutType.Coconut).Single();
     Assert.Equal(ObstacleType.Puddle, puddle.type);
@@ -133,6 +133,35 @@ public class GameTests
     world.powerups.SpawnPowerup((int)PowerupType.Coin, new Vector3(4, 8, 0)).Consume();
     Assert.Equal(money + 1, world.Money);
     Assert.True(host.Until(() => !world.TimeStopped, 7));
+  }
+
+  [Fact]
+  public void ObstaclesPastTheSixtyFourSlotsReleaseTheOldestAndAllExpireClean()
+  {
+    Host host = Play.Start("Game", GameModeType.Endless, 5);
+    Obstacles obstacles = host.World.obstacles;
+    for (int i = 0; i <= 64; i++)
+      obstacles.SpawnObstacle(ObstacleType.Puddle, -12 + i * 0.25f);
+    Assert.Equal(64, Active<Obstacle>().Count());
+    host.Run("wait 8");
+    Assert.Empty(Active<Obstacle>());
+    Assert.DoesNotContain(Enumerable.Range(0, 65), i => obstacles.CheckObstacle(ObstacleType.Puddle, -12 + i * 0.25f));
+  }
+
+  [Fact]
+  public void APowerupAndCoinDueTogetherWithOneSlotFreeSpawnOnlyOne()
+  {
+    Host host = Play.Start("Game", GameModeType.Scavenger, 6);
+    World world = host.World;
+    host.Run("click Card0");
+    GameMode mode = world.CurrentMode;
+    mode.powerupSpawnTimeout = mode.powerupGoldTimeout = Vector2.zero;
+    mode.powerupSpawnProbability = mode.powerupGoldProbability = 1000;
+    world.powerups.Reset();
+    for (int i = 1; i < world.powerups.poolSize; i++)
+      world.powerups.SpawnPowerup((int)PowerupType.Clock, new Vector3(i, 8, 0));
+    host.Run("wait 0.1");
+    Assert.Equal(world.powerups.poolSize, Active<Powerup>().Count());
   }
 
   // Loads the nut after the current one, fires it and returns the obstacles once it has broken

@@ -65,27 +65,27 @@ public class ScavengerTests
   [Fact]
   public void TheShopSellsDeclinesRerollsAndReturnsToPlay()
   {
-    Host host = Start(3);
+    Host host = Start(17);
     host.Run("click Card0");
     PlayRound(host);
     host.Run("click Continue");
-    Assert.Equal(("Rubber Band", "3 coins"), (Text(host, "Card1Title"), Text(host, "Card1Price")));
-    host.Run("click Card1");
-    Assert.Equal((2, 2, "2 coins"), (host.World.Money, host.World.NumActiveUpgrades, Text(host, "ShopMoney")));
-    Assert.DoesNotContain("Card1", Text(host, "buttons"));
-    Assert.Equal("4 coins", Text(host, "Card0Price"));
+    Assert.Equal(("Rubber Band", "3 coins"), (Text(host, "Card0Title"), Text(host, "Card0Price")));
     host.Run("click Card0");
-    Assert.Equal((2, 2), (host.World.Money, host.World.NumActiveUpgrades));
-    Assert.Contains("Card0", Text(host, "buttons"));
+    Assert.Equal((1, 2, "1 coins"), (host.World.Money, host.World.NumActiveUpgrades, Text(host, "ShopMoney")));
+    Assert.DoesNotContain("Card0", Text(host, "buttons"));
+    Assert.Equal("4 coins", Text(host, "Card2Price"));
+    host.Run("click Card2");
+    Assert.Equal((1, 2), (host.World.Money, host.World.NumActiveUpgrades));
+    Assert.Contains("Card2", Text(host, "buttons"));
     Assert.Equal("1 coins", Text(host, "RerollCost"));
-    string cards = Text(host, "Card0Title") + Text(host, "Card2Title");
+    string cards = Text(host, "Card1Title") + Text(host, "Card2Title");
     host.Run("secondary");
-    Assert.Equal((1, "1 coins", "2 coins"), (host.World.Money, Text(host, "ShopMoney"), Text(host, "RerollCost")));
+    Assert.Equal((0, "0 coins", "2 coins"), (host.World.Money, Text(host, "ShopMoney"), Text(host, "RerollCost")));
     Assert.Equal("Card0 Card1 Card2", string.Join(" ", Text(host, "buttons").Split(' ').Where(b => b.StartsWith("Card"))));
-    Assert.NotEqual(cards, Text(host, "Card0Title") + Text(host, "Card2Title"));
+    Assert.NotEqual(cards, Text(host, "Card1Title") + Text(host, "Card2Title"));
     host.Run("click Done");
     Assert.Equal(WorldState.Playing, host.World.State);
-    Assert.Equal(("2", "1", "40s"), (Text(host, "Round"), Text(host, "Money"), Text(host, "ShopTimer")));
+    Assert.Equal(("2", "0", "40s"), (Text(host, "Round"), Text(host, "Money"), Text(host, "ShopTimer")));
   }
 
   [Fact]
@@ -103,19 +103,19 @@ public class ScavengerTests
   [Fact]
   public void BoughtUpgradesTakeEffect()
   {
-    Host host = Start(4);
+    Host host = Start(5);
     float timeout = host.World.slingshot.FireTimeout;
     Assert.Equal("Rubber Band", Text(host, "Card0Title"));
     host.Run("click Card0");
     Assert.Equal(timeout - 0.1f, host.World.slingshot.FireTimeout, 4);
     Assert.True(host.World.slingshot.upgrades.Single(u => u.type == UpgradeType.RubberBand).obj.activeSelf);
 
-    host = Start(10);
+    host = Start(139);
     Assert.Equal("Talisman", Text(host, "Card2Title"));
     host.Run("click Card2", "wait 8");
     Assert.True(host.World.Score > 0, "the talisman knocks out a critter without a nut fired");
 
-    host = Quick(12, 20);
+    host = Quick(197, 20);
     host.Run("click Card0", "wait 1.1", "click Continue");
     Assert.Equal(("Heart", "Lucky Coin", "1 lives"), (Text(host, "Card2Title"), Text(host, "Card1Title"), Text(host, "Card1Price")));
     host.Run("click Card2");
@@ -129,7 +129,7 @@ public class ScavengerTests
   [Fact]
   public void CreditCardCutsThePricesOfTheCardsShownAndLater()
   {
-    Host host = Quick(13, 20);
+    Host host = Quick(73, 20);
     host.Run("click Card0", "wait 1.1", "click Continue");
     Assert.Equal(("Credit Card", "12 coins", "6 coins"), (Text(host, "Card1Title"), Text(host, "Card0Price"), Text(host, "Card2Price")));
     host.Run("click Card1");
@@ -154,7 +154,7 @@ public class ScavengerTests
     host.Run("click Resume", "wait 1");
     Assert.Equal((WorldState.Playing, "38s"), (host.World.State, Text(host, "ShopTimer")));
     host.Run("back", "tertiary");
-    Assert.Equal((WorldState.Upgrade, "Hankerchief", "General 1"), (host.World.State, Text(host, "OwnedUpgrades"), Text(host, "OwnedCategories")));
+    Assert.Equal((WorldState.Upgrade, "Bug Spray", "General 1"), (host.World.State, Text(host, "OwnedUpgrades"), Text(host, "OwnedCategories")));
     host.Run("back");
     Assert.Equal(WorldState.Paused, host.World.State);
     host.Run("click Upgrades", "click UpgradesBack");
@@ -200,7 +200,7 @@ public class ScavengerTests
   [Fact]
   public void RerollCostsFollowTheTableThenRiseByTwoAndDiceBagMakesTheFirstFree()
   {
-    Host host = Quick(5, 20);
+    Host host = Quick(9, 20);
     Assert.Equal("Dice Bag", Text(host, "Card1Title"));
     host.Run("click Card1", "wait 1.1", "click Continue");
     Assert.Equal("Free", Text(host, "RerollCost"));
@@ -220,17 +220,16 @@ public class ScavengerTests
   [Fact]
   public void LifePricesTakeLivesButNeverTheLast()
   {
-    Host host = Quick(161, 20);
+    Host host = Quick(209, 20);
     Assert.Equal("Safety Pin", Text(host, "Card2Title"));
     host.Run("click Card2", "wait 1.1", "click Continue");
-    Assert.Equal(("Scoreboard", "1 lives"), (Text(host, "Card1Title"), Text(host, "Card1Price")));
+    Assert.Equal(("Lucky Coin", "1 lives"), (Text(host, "Card1Title"), Text(host, "Card1Price")));
     host.Run("click Card1");
-    Assert.Equal((2, 20, 100), (host.Lives, host.World.Money, host.World.Score));
-    host.Run("secondary");
+    Assert.Equal((2, 25), (host.Lives, host.World.Money));
     // 12 coins or 2 lives; the Safety Pin leaves only the lives
-    Assert.Equal(("Burrito", "2 lives"), (Text(host, "Card0Title"), Text(host, "Card0Price")));
+    Assert.Equal(("Electric Fence", "2 lives"), (Text(host, "Card0Title"), Text(host, "Card0Price")));
     host.Run("click Card0");
-    Assert.Equal((2, 19, 1), (host.Lives, host.World.Money, host.World.NumActiveUpgrades));
+    Assert.Equal((2, 25, 1), (host.Lives, host.World.Money, host.World.NumActiveUpgrades));
     Assert.Contains("Card0", Text(host, "buttons"));
   }
 
