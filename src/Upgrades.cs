@@ -123,7 +123,7 @@ public class Upgrades {
                         _shopPrices[i].lifes = shopUpgrade.price.lifes;
                     }
                 } else if (upgrade.type == UpgradeType.CreditCard && shopUpgrade.price.allowCoin
-                           && !(shopUpgrade.price.allowLife && _hasUpgrade[16] > 0)) {
+                           && !(shopUpgrade.price.allowLife && HasUpgrade(UpgradeType.SafetyPin))) {
                     // 80% of the base price, truncated; for example, 25 coins becomes 20.
                     _shopPrices[i].coins = (int)(shopUpgrade.price.coins * 0.8f);
                 }
