@@ -9,22 +9,22 @@ public class Upgrades {
 
     // Private stuff:
 
-    private int[] _hasUpgrade = new int[40];
-    private Upgrade[] _upgrades = new Upgrade[40];
+    private int[] _hasUpgrade = new int[(int)UpgradeType.Count];
+    private Upgrade[] _upgrades = new Upgrade[(int)UpgradeType.Count];
 
     /// <summary>
     /// Rows are rarity 0 to 2, and only the first _availableUpgradeCounts[r] entries of each row
     /// are valid.
     /// </summary>
-    private int[,] _availableUpgrades = new int[3,40]; // What indexes of upgrades exist for each rarity level
-    private int[] _availableUpgradeCounts = new int[3];
+    private int[,] _availableUpgrades = new int[(int)UpgradeRarity.Count,(int)UpgradeType.Count]; // What indexes of upgrades exist for each rarity level
+    private int[] _availableUpgradeCounts = new int[(int)UpgradeRarity.Count];
 
     // Modified during generation so as not to have duplicates:
-    private int[,] _generateUpgrades = new int[3,40];
-    private int[] _generateUpgradeCounts = new int[3];
+    private int[,] _generateUpgrades = new int[(int)UpgradeRarity.Count,(int)UpgradeType.Count];
+    private int[] _generateUpgradeCounts = new int[(int)UpgradeRarity.Count];
 
-    private int[] _categories = new int[9];
-    private int[] _allCategories = new int[9];
+    private int[] _categories = new int[(int)UpgradeCategory.Count];
+    private int[] _allCategories = new int[(int)UpgradeCategory.Count];
 
     private UpgradeType[] _shopUpgrades = null!;
     private UpgradePrice[] _shopPrices = null!;
@@ -51,13 +51,13 @@ public class Upgrades {
     }
 
     public void Reset() {
-        for (int rare = 0; rare < 3; rare++) {
+        for (int rare = 0; rare < (int)UpgradeRarity.Count; rare++) {
             _availableUpgradeCounts[rare] = 0;
         }
 
         // Rebuilds the pools by rarity from scratch, so every upgrade, unique or not, becomes
         // available again.
-        for (int i = 0; i < 40; i++) {
+        for (int i = 0; i < (int)UpgradeType.Count; i++) {
             _hasUpgrade[i] = 0;
 
             var rarity = (int)(_world.upgrades[i].rarity);
@@ -138,7 +138,7 @@ public class Upgrades {
 
     public void Generate(ShopType type, float[] rarities) {
         // Copy available upgrades to regenerate from for unlimited shop-buying
-        for (int rarity = 0; rarity < 3; rarity++) {
+        for (int rarity = 0; rarity < (int)UpgradeRarity.Count; rarity++) {
             _generateUpgradeCounts[rarity] = _availableUpgradeCounts[rarity];
 
             for (int i = 0; i < _generateUpgradeCounts[rarity]; i++) {
@@ -220,8 +220,8 @@ public class Upgrades {
             // In a regular shop, prices are set from the upgrade
             if (type == ShopType.Regular) {
                 float priceDiscountMod = 1;
-                // Index 14 gives a 20% coin discount, truncated.
-                if (_hasUpgrade[14] > 0) { // Jade Statue
+                // Credit Card gives a 20% coin discount, truncated.
+                if (HasUpgrade(UpgradeType.CreditCard)) {
                     priceDiscountMod = 0.8f;
                 }
 
@@ -234,8 +234,8 @@ public class Upgrades {
                 if (upgrade.price.allowLife) {
                     _shopPrices[i].lifes = upgrade.price.lifes;
 
-                    // Make mole token free
-                    if (_hasUpgrade[16] > 0) {
+                    // Safety Pin makes life-priced upgrades free of coins
+                    if (HasUpgrade(UpgradeType.SafetyPin)) {
                         _shopPrices[i].coins = 0;
                     }
                 } else {
