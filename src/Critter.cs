@@ -454,9 +454,7 @@ public class Critter : MonoBehaviour {
             // Handle electric fence insanity
             if (_world.HasUpgrade (UpgradeType.ElectricFence)) {
                 if(_settings.Sound == SoundLevel.Full) {
-                    // Fixed indices into the world's upgrade list pick the sound for each upgrade;
-                    // reordering that list changes which clip plays.
-                    Upgrade upgrade = _world.upgrades[18];
+                    Upgrade upgrade = _world.upgrades[(int)UpgradeType.ElectricFence];
                     if (upgrade.clip != null) {
                         _audioSource.PlayOneShot (upgrade.clip, 0.25f);
                     }
@@ -470,7 +468,7 @@ public class Critter : MonoBehaviour {
                 if (_world.HasUpgrade (UpgradeType.SillyPutty)) {
                     _bounceSpeed = _world.obstacles.knockbackSpeed;
                     if(_settings.Sound == SoundLevel.Full) {
-                        Upgrade upgrade = _world.upgrades[19];
+                        Upgrade upgrade = _world.upgrades[(int)UpgradeType.SillyPutty];
                         if (upgrade.clip != null) {
                             _audioSource.PlayOneShot (upgrade.clip, 0.25f);
                         }

@@ -18,8 +18,7 @@ public class Flier : Critter
       {
         if (_settings.Sound == SoundLevel.Full)
         {
-          // Upgrade slot 18 is used for the fence sound.
-          Upgrade upgrade = _world.upgrades[18];
+          Upgrade upgrade = _world.upgrades[(int)UpgradeType.ElectricFence];
           if (upgrade.clip != null) 
             _audioSource.PlayOneShot(upgrade.clip, 0.25f);
         }

@@ -62,7 +62,7 @@ public class Jumper : Critter
       {
         if (_settings.Sound == SoundLevel.Full)
         {
-          Upgrade upgrade = _world.upgrades[18];
+          Upgrade upgrade = _world.upgrades[(int)UpgradeType.ElectricFence];
           if (upgrade.clip != null)
             _audioSource.PlayOneShot(upgrade.clip, 0.25f);
         }

@@ -530,7 +530,7 @@ public class World : MonoBehaviour {
 		// PillBottle.
 		if (change < 0 && _lives > 0 && !shop) {
 			if (_upgrades.HasUpgrade(UpgradeType.Aspirin)) {
-				gameUI.PulseUpgrade(upgrades[1].effect);
+				gameUI.PulseUpgrade(upgrades[(int)UpgradeType.Aspirin].effect);
 				KillAll(0.25f);
 			}
 			if (_upgrades.HasUpgrade(UpgradeType.PillBottle))
@@ -580,7 +580,7 @@ public class World : MonoBehaviour {
 		if (_upgrades.HasUpgrade(UpgradeType.BallCap))
 			powerups.ActivateAll();
 
-		return critters.KillRandom(upgrades[11].effect, _upgrades.HasUpgrade(UpgradeType.Rosary) ? 2 : 0);
+		return critters.KillRandom(upgrades[(int)UpgradeType.Talisman].effect, _upgrades.HasUpgrade(UpgradeType.Rosary) ? 2 : 0);
 	}
 
 	public int KillAll(float volume) {
