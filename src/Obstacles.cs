@@ -34,11 +34,11 @@ public class Obstacles : MonoBehaviour
     _world = world;
     // size*4 cells spans 2*size world units at two cells per unit; x is mapped to (x + size) * 2.
     _countResolution = world.size * 4;
-    // Only two type rows, so the type values used here must be 0 or 1.
-    _counts = new int[2, _countResolution];
+    // One count row per obstacle type.
+    _counts = new int[(int)ObstacleType.Count, _countResolution];
     _sandwich = new int[_countResolution];
 
-    for (int j = 0; j < 2; j++)
+    for (int j = 0; j < (int)ObstacleType.Count; j++)
     {
       for (int i = 0; i < _countResolution; i++)
       {
@@ -51,7 +51,7 @@ public class Obstacles : MonoBehaviour
       _sandwich[i] = 0;
     }
 
-    _pools = new ObjectPool<Obstacle>[2];
+    _pools = new ObjectPool<Obstacle>[(int)ObstacleType.Count];
     for (int i = 0; i < _pools.Length; i++)
     {
       _pools[i] = CreatePool(i);
@@ -69,7 +69,7 @@ public class Obstacles : MonoBehaviour
       }
     }
 
-    for (int j = 0; j < 2; j++)
+    for (int j = 0; j < (int)ObstacleType.Count; j++)
     {
       for (int i = 0; i < _countResolution; i++)
       {
@@ -147,9 +147,9 @@ public class Obstacles : MonoBehaviour
     int index = (int)((x + _world.size) * 2);
 
     Vector2Int thickness = definitions[ctype].thickness;
-    // With ParkingTicket, type 0 spreads three more cells each way; the widened range is stored so
+    // With ParkingTicket, a puddle spreads three more cells each way; the widened range is stored so
     // release undoes the same cells.
-    if ((int)type == 0 && _world.HasUpgrade(UpgradeType.ParkingTicket))
+    if (type == ObstacleType.Puddle && _world.HasUpgrade(UpgradeType.ParkingTicket))
     {
       thickness.x -= 3;
       thickness.y += 3;

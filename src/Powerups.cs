@@ -16,8 +16,8 @@ public class Powerups : MonoBehaviour
     _world = world;
     _mode = world.CurrentMode;
 
-    // Four pools, one per type index; index 3 is the coin pool used by TrySpawnGold.
-    _pools = new ObjectPool<Powerup>[4];
+    // One pool per powerup type; the Coin pool is the one TrySpawnGold uses.
+    _pools = new ObjectPool<Powerup>[(int)PowerupType.Count];
     for (int i = 0; i < _pools.Length; i++)
     {
       _pools[i] = CreatePool(i);
@@ -147,12 +147,12 @@ public class Powerups : MonoBehaviour
     Powerup powerup = SpawnPowerup(type, position);
 
     // Specifics
-    if (type == 0 && _world.HasUpgrade(UpgradeType.Pacemaker))
+    if (type == (int)PowerupType.Life && _world.HasUpgrade(UpgradeType.Pacemaker))
     {
-      // Only the Pacemaker upgrade gives type 0 a bonus, picked 0 or 1 with even odds.
+      // Only the Pacemaker upgrade gives the life powerup a bonus, picked 0 or 1 with even odds.
       powerup.SetBonus(Random.value <= 0.50 ? 1 : 0); // up or down
     }
-    if (type == 2)
+    if (type == (int)PowerupType.Clock)
     {
       powerup.SetBonus(_world.ClockBonus());
     }
@@ -190,7 +190,7 @@ public class Powerups : MonoBehaviour
     }
 
     // 1 coin, 2 coins, ... depending on loss
-    SpawnPowerup(3, position).SetBonus(value);
+    SpawnPowerup((int)PowerupType.Coin, position).SetBonus(value);
   }
 
   private void FixedUpdate()

@@ -454,7 +454,7 @@ public class Slingshot : MonoBehaviour
 
   private void Awake()
   {
-    _nutPools = new ObjectPool<Nut>[4];
+    _nutPools = new ObjectPool<Nut>[(int)NutType.Count];
 
     // Ready
     _activeNut = null;
@@ -475,7 +475,7 @@ public class Slingshot : MonoBehaviour
     }
 
     // Nut generator
-    _nutGenerator = new QuasiRandomInt(4, 0.20f);
+    _nutGenerator = new QuasiRandomInt((int)NutType.Count, 0.20f);
     for (int i = 0; i < nutDefinitions.Length; i++)
     {
       _nutGenerator.SetInitial(i, nutDefinitions[i].probability);

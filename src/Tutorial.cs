@@ -169,7 +169,7 @@ public class Tutorial : MonoBehaviour {
             Vector3 power_up_position = Vector3.zero;
             power_up_position.x = 5f;
             power_up_position.y = _world.CurrentMode.powerupSpawnY.y + 2f;
-            _world.powerups.SpawnPowerup(3, power_up_position); // Coin
+            _world.powerups.SpawnPowerup((int)PowerupType.Coin, power_up_position); // Coin
         } else if (_state == TutorialState.Coin) {
             SetState(TutorialState.Scavenger);
         }
@@ -216,7 +216,7 @@ public class Tutorial : MonoBehaviour {
             Vector3 power_up_position = Vector3.zero;
             power_up_position.x = 5;
             power_up_position.y = _world.CurrentMode.powerupSpawnY.y + 2;
-            _world.powerups.SpawnPowerup(0, power_up_position); // Coffee Cup
+            _world.powerups.SpawnPowerup((int)PowerupType.Life, power_up_position); // Coffee Cup
         }
     }
     public void HitGround(Vector3 position, int bounces) {
@@ -269,7 +269,7 @@ public class Tutorial : MonoBehaviour {
                 Vector3 power_up_position = Vector3.zero;
                 power_up_position.x = 5f;
                 power_up_position.y = _world.CurrentMode.powerupSpawnY.y + 2f;
-                _world.powerups.SpawnPowerup(0, power_up_position); // Coffee Cup
+                _world.powerups.SpawnPowerup((int)PowerupType.Life, power_up_position); // Coffee Cup
             } else {
                 return;
             }
@@ -281,7 +281,7 @@ public class Tutorial : MonoBehaviour {
             Vector3 power_up_position = Vector3.zero;
             power_up_position.x = 5f;
             power_up_position.y = _world.CurrentMode.powerupSpawnY.y + 2f;
-            _world.powerups.SpawnPowerup(3, power_up_position); // Coin
+            _world.powerups.SpawnPowerup((int)PowerupType.Coin, power_up_position); // Coin
         }
     }
 
