@@ -114,7 +114,7 @@ public class Critter : MonoBehaviour {
                 _parachute.y = parachuteHeight.y;
                 // Start the parachute off at a random angle
                 _parachuteAngle = UnityEngine.Random.Range (parachuteAngle.x, parachuteAngle.y);
-                _parachuteAngleDirection = UnityEngine.Random.value >= 0.5f ? true : false;
+                _parachuteAngleDirection = UnityEngine.Random.value >= 0.5f;
                 parachute.gameObject.SetActive (true);
                 parachute.gameObject.transform.localPosition = _parachute;
                 // Assumes the critter system has at least one parachute mesh; an empty array gives
@@ -500,7 +500,7 @@ public class Critter : MonoBehaviour {
         _position.x = position;
         if (_state == CritterState.Rolling) {
             // Spin the critter, as this is a buckeye rolling along the ground
-            _rollAngle -= 57.29578F * speed * 0.5f * Time.deltaTime;
+            _rollAngle -= Mathf.Rad2Deg * speed * 0.5f * Time.deltaTime;
         }
         return false;
     }

@@ -306,7 +306,6 @@ public class World : MonoBehaviour {
 		gameUI.UpdateMoney(_money, _pulseUI);
 		// And done
 		_state = WorldState.Playing;
-		return;
 	}
 
 	public bool Reset(bool rebuild) {
@@ -907,7 +906,7 @@ public class World : MonoBehaviour {
 			HandleNavigation(Vector2.zero);
 
 			_baseEvent.Reset();
-			_baseEvent.selectedObject = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+			_baseEvent.selectedObject = EventSystem.current.currentSelectedGameObject;
 			// The submit handler runs on whatever is selected after HandleNavigation(Vector2.zero)
 			// has run.
 			ExecuteEvents.Execute(_baseEvent.selectedObject, _axisEvent, ExecuteEvents.submitHandler);
@@ -936,7 +935,7 @@ public class World : MonoBehaviour {
 		if (is_directional) {
 			HandleNavigation(_axisEvent.moveVector);
 
-			_axisEvent.selectedObject = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+			_axisEvent.selectedObject = EventSystem.current.currentSelectedGameObject;
 			ExecuteEvents.Execute(_axisEvent.selectedObject, _axisEvent, ExecuteEvents.moveHandler);
 		}
 	}

@@ -179,6 +179,7 @@ namespace UnityEngine
   {
     public const float PI = MathF.PI;
     public const float Deg2Rad = PI / 180f;
+    public const float Rad2Deg = 1f / Deg2Rad;
     public const float Epsilon = float.Epsilon;
 
     public static float Sqrt(float f) => MathF.Sqrt(f);
