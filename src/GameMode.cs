@@ -27,7 +27,7 @@ public class GameMode
   public float powerupGoldProbability;
   public float powerupGoldDistribution;
   /// <summary>
-  /// Per-powerup probabilities, presumably indexed by powerup type.
+  /// Per-powerup probabilities, indexed by powerup type.
   /// </summary>
   public float[] powerupProbabilities;
   
